@@ -800,8 +800,8 @@ namespace OracleApiWrapper
 
 		/// <summary>
 		/// Each arc contributes its start point plus its interior points, and only the last arc
-		/// also adds its end point. With a single arc, the start is inserted here, so the total is
-		/// always interior points plus arcs plus 1.
+		/// also adds its end point. The last arc's start is inserted here, so the total is always
+		/// interior points plus arcs plus 1.
 		/// </summary>
 		static int GenerateCurvePoints(Collection<Collection<double>> targetPoints, SdoGeometry geometry, int dimension, int startIndex, int endIndex)
 		{
@@ -831,14 +831,11 @@ namespace OracleApiWrapper
 			var lastResult = GenerateAddCurvePoints(lastPoints, threeTupleOrdinates[threeTupleOrdinates.Count - 1], lastStartPointX, lastStartPointY, lastEndPointX, lastEndPointY);
 			lastPoints.Add(lastEndPointX);
 			lastPoints.Add(lastEndPointY);
-			// When there are several arcs, the earlier arcs already wrote their start points,
-			// including the point this last arc starts from.
-			if (threeTupleOrdinates.Count <= 1)
-			{
-				lastPoints.Insert(0, lastStartPointY);
-				lastPoints.Insert(0, lastStartPointX);
-				lastResult = lastResult + 1;
-			}
+			// The earlier arcs wrote their own start points, but not the point this last arc
+			// starts from.
+			lastPoints.Insert(0, lastStartPointY);
+			lastPoints.Insert(0, lastStartPointX);
+			lastResult = lastResult + 1;
 
 			targetPoints.Add(lastPoints);
 			result += lastResult + 1;
@@ -1043,11 +1040,12 @@ namespace OracleApiWrapper
 			double endAngle = GetCircleAngle(r, cenX, cenY, endX, endY);
 			// Both angles lie in [0, 2pi). Shifting one of them by a full turn makes the sweep
 			// from start to end run in the arc's own direction, even when it crosses angle zero.
-			if (endAngle > startAngle && direction == CurveDirection.Clockwise)
+			// Equal angles, as a circle gives, sweep a full turn.
+			if (endAngle >= startAngle && direction == CurveDirection.Clockwise)
 			{
 				endAngle -= 2 * Math.PI;
 			}
-			if (startAngle > endAngle && direction == CurveDirection.Anticlockwise)
+			if (startAngle >= endAngle && direction == CurveDirection.Anticlockwise)
 			{
 				startAngle -= 2 * Math.PI;
 			}

@@ -85,6 +85,40 @@ namespace OracleApiWrapper.Tests
 		}
 
 		[Fact]
+		public void CircleRingIsAClosedFullTurnOnTheCircle()
+		{
+			Coordinate[] ring = ((Polygon)Parse(2003, new decimal[] { 1, 1003, 4 }, 5, 0, 0, 5, -5, 0)).Shell.Coordinates;
+
+			Assert.Equal(384, ring.Length);
+			Assert.Equal(new Coordinate(5, 0), ring.First());
+			Assert.Equal(ring.First(), ring.Last());
+			AssertOnCircle(ring, 0, 0, 5);
+			Assert.Contains(ring, p => p.X < -4.9);
+		}
+
+		[Fact]
+		public void LineOfTwoArcsKeepsTheirJunction()
+		{
+			Coordinate[] line = Parse(2002, new decimal[] { 1, 2, 2 }, 0, 0, 1, 1, 2, 0, 3, -1, 4, 0).Coordinates;
+
+			Assert.Equal(190 * 2 + 2 + 1, line.Length);
+			Assert.Single(line, p => p.Equals2D(new Coordinate(2, 0)));
+			AssertOnCircle(line.TakeWhile(p => p.X <= 2).ToArray(), 1, 0, 1);
+			AssertOnCircle(line.SkipWhile(p => p.X < 2).ToArray(), 3, 0, 1);
+		}
+
+		[Fact]
+		public void CompoundLineWithArcBeforeStraightPieceHasTheSharedVertexOnce()
+		{
+			Coordinate[] line = Parse(2002, new decimal[] { 1, 4, 2, 1, 2, 2, 5, 2, 1 }, 0, 0, 1, 1, 2, 0, 4, 0).Coordinates;
+
+			Assert.Equal(new Coordinate(0, 0), line.First());
+			Assert.Single(line, p => p.Equals2D(new Coordinate(2, 0)));
+			Assert.Equal(Points(2, 0, 4, 0), line.Skip(line.Length - 2));
+			Assert.Equal(193, line.Length);
+		}
+
+		[Fact]
 		public void ThreeDimensionalMultipointKeepsXAndY()
 		{
 			MultiPoint points = (MultiPoint)Parse(3005, new decimal[] { 1, 1, 3 }, 1, 2, 3, 4, 5, 6, 7, 8, 9);
