@@ -1,7 +1,9 @@
-// Stand-in for the Oracle client's data reader: it holds the rows that SQLite gave, with numbers as decimal, as NUMBER reads.
+// Stand-in for the Oracle client's data reader: it holds the rows that SQLite gave, with numbers as decimal, as NUMBER
+// reads, and a stored object, such as a geometry, as the class mapped to its type.
 using System;
 using System.Collections.Generic;
 using Microsoft.Data.Sqlite;
+using Oracle.DataAccess.Types;
 
 namespace Oracle.DataAccess.Client
 {
@@ -9,12 +11,14 @@ namespace Oracle.DataAccess.Client
 	{
 		private readonly List<string> names = new List<string>();
 		private readonly List<object[]> rows = new List<object[]>();
-		private readonly OracleConnection connectionToClose;
+		private readonly OracleConnection connection;
+		private readonly bool closeConnection;
 		private int current = -1;
 
-		internal OracleDataReader(SqliteDataReader reader, OracleConnection connectionToClose)
+		internal OracleDataReader(SqliteDataReader reader, OracleConnection connection, bool closeConnection)
 		{
-			this.connectionToClose = connectionToClose;
+			this.connection = connection;
+			this.closeConnection = closeConnection;
 			for (int i = 0; i < reader.FieldCount; i++)
 			{
 				names.Add(reader.GetName(i));
@@ -25,7 +29,7 @@ namespace Oracle.DataAccess.Client
 				object[] row = new object[reader.FieldCount];
 				for (int i = 0; i < row.Length; i++)
 				{
-					row[i] = ToOracleValue(reader.GetValue(i));
+					row[i] = ToOracleValue(reader.GetValue(i), reader.GetDataTypeName(i));
 				}
 
 				rows.Add(row);
@@ -69,7 +73,10 @@ namespace Oracle.DataAccess.Client
 
 		public void Close()
 		{
-			connectionToClose?.Close();
+			if (closeConnection)
+			{
+				connection.Close();
+			}
 		}
 
 		public void Dispose()
@@ -77,10 +84,12 @@ namespace Oracle.DataAccess.Client
 			Close();
 		}
 
-		private static object ToOracleValue(object value)
+		private object ToOracleValue(object value, string declaredType)
 		{
 			switch (value)
 			{
+				case string text when UdtValue.ObjectTypes.ContainsKey(declaredType.ToUpperInvariant()):
+					return OracleUdt.FromText(connection, text);
 				case long integer:
 					return (decimal)integer;
 				case double real:
