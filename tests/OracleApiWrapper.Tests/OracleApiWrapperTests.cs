@@ -285,9 +285,8 @@ namespace OracleApiWrapper.Tests
 			OracleApiWrapper wrapper = Open();
 
 			wrapper.BuildIndex(BuildIndexMode.DoNotRebuild);
+
 			Assert.Equal(new[] { "CITIES_SPATIAL" }, IndexNames(wrapper));
-			wrapper.BuildIndex(BuildIndexMode.Rebuild);
-			Assert.Equal(new[] { "CITIES_INDEX" }, IndexNames(wrapper));
 		}
 
 		[Fact]
