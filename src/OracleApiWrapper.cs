@@ -709,7 +709,7 @@ namespace OracleApiWrapper
 						{
 							OracleCommand oraCommand = new OracleCommand(s, Connection);
 							oraCommand.Transaction = oracTransaction;
-							OracleDataReader oraReader = oraCommand.ExecuteReader(CommandBehavior.CloseConnection);
+							OracleDataReader oraReader = oraCommand.ExecuteReader(CommandBehavior.Default);
 							sqlReaderList.Add(oraReader);
 						}
 						oracTransaction.Commit();

@@ -1,7 +1,9 @@
 // Stand-in for the Oracle client's data reader: it holds the rows that SQLite gave, with numbers as decimal, as NUMBER
-// reads, and a stored object, such as a geometry, as the class mapped to its type.
+// reads, and a stored object, such as a geometry, as the class mapped to its type. As in Oracle, it fetches no row once
+// its connection is closed.
 using System;
 using System.Collections.Generic;
+using System.Data;
 using Microsoft.Data.Sqlite;
 using Oracle.DataAccess.Types;
 
@@ -53,6 +55,11 @@ namespace Oracle.DataAccess.Client
 
 		public bool Read()
 		{
+			if (connection.State != ConnectionState.Open)
+			{
+				throw new InvalidOperationException("Connection must be open for this operation");
+			}
+
 			return ++current < rows.Count;
 		}
 
