@@ -54,6 +54,9 @@ namespace OracleApiWrapper
 		[Obfuscation(Exclude = true)]
 		private string ownerId;
 
+		[NonSerialized]
+		private OracleConnection persistedConnection;
+
 		/// <summary>
 		/// Initializes a new instance of the OracleApiWrapper class based on connection parameters.
 		/// </summary>
@@ -1593,8 +1596,7 @@ namespace OracleApiWrapper
 		{
 			string indexName = GetIndexName();
 			string statementStr = "Drop index " + indexName;
-			OracleConnection conn = new OracleConnection(connectionString);
-			conn.Open();
+			OracleConnection conn = GetConnection();
 			OracleCommand cmd = new OracleCommand(statementStr, conn);
 			cmd.Prepare();
 			try
@@ -1668,9 +1670,26 @@ namespace OracleApiWrapper
 			ExecutingSqlStatementOracleFeatureSourceEventArgs args = new ExecutingSqlStatementOracleFeatureSourceEventArgs(sqlStatement, sqlStatementType);
 			OnExecutingSqlStatement(args);
 
-			OracleConnection connection = new OracleConnection(connectionString);
-			connection.Open();
-			return new OracleCommand(args.SqlStatement, connection) { CommandTimeout = commandTimeout };
+			return new OracleCommand(args.SqlStatement, GetConnection()) { CommandTimeout = commandTimeout };
+		}
+
+		/// <summary>
+		/// Opens a new connection, but in PersistedOpen mode gives the one kept from an earlier call while it is open.
+		/// </summary>
+		private OracleConnection GetConnection()
+		{
+			OracleConnection connection = persistedConnection;
+			if (connection == null || connection.State == ConnectionState.Closed)
+			{
+				connection = new OracleConnection(connectionString);
+				connection.Open();
+				if (databaseConnectionMode == DatabaseConnectionMode.PersistedOpen)
+				{
+					persistedConnection = connection;
+				}
+			}
+
+			return connection;
 		}
 
 		private static bool IsEmptyOrNull(IEnumerable<string> values)

@@ -135,6 +135,19 @@ namespace OracleApiWrapper.Tests
 		}
 
 		[Fact]
+		public void PersistedOpenRunsTheCallersSqlOnOneConnection()
+		{
+			OracleApiWrapper wrapper = new OracleApiWrapper(ConnectionString, "CITIES", "ID", DatabaseConnectionMode.PersistedOpen);
+			wrapper.Open();
+
+			// A temporary table lives only as long as the connection that made it.
+			wrapper.ExecuteNonQuery("CREATE TEMP TABLE NOTES (NOTE VARCHAR2(10))");
+			wrapper.ExecuteNonQuery("INSERT INTO NOTES VALUES ('kept')");
+
+			Assert.Equal("kept", wrapper.ExecuteScalar("SELECT NOTE FROM NOTES"));
+		}
+
+		[Fact]
 		public void GetCountCountsTheRows()
 		{
 			Assert.Equal(3, Open().GetCount());
