@@ -1019,7 +1019,10 @@ namespace OracleApiWrapper
 				sdoGeometry.Point = GetGeometryPoint(feature);
 
 				sdoGeometry.Sdo_Gtype = GetSdoGtype(feature);
-				sdoGeometry.Sdo_Srid = int.Parse(srid);
+				if (!string.IsNullOrEmpty(srid))
+				{
+					sdoGeometry.Sdo_Srid = int.Parse(srid);
+				}
 				if (sdoGeometry.Sdo_Gtype == point)
 				{
 					sdoGeometry.ElemArray = null;

@@ -265,6 +265,21 @@ namespace OracleApiWrapper.Tests
 		}
 
 		[Fact]
+		public void CommitTransactionAddsToATableWithoutSpatialMetadata()
+		{
+			Execute("CREATE TABLE ROADS (ID NUMBER, GEOM SDO_GEOMETRY)");
+			OracleApiWrapper wrapper = new OracleApiWrapper(ConnectionString, "ROADS", "ID", DatabaseConnectionMode.Default);
+			wrapper.Open();
+			TransactionBuffer transaction = new TransactionBuffer();
+			transaction.AddBuffer.Add("1", FromWkt("POINT (3 4)", "1", new Dictionary<string, string> { { "ID", "1" } }));
+
+			TransactionResult result = wrapper.CommitTransaction(transaction);
+
+			Assert.Equal(1, result.TotalSuccessCount);
+			Assert.Null(((SdoGeometry)wrapper.ExecuteScalar("SELECT GEOM FROM ROADS WHERE ID = 1")).Sdo_Srid);
+		}
+
+		[Fact]
 		public void CommitTransactionReportsAnAddNamingAMissingColumnAndCommitsTheRest()
 		{
 			OracleApiWrapper wrapper = Open();
