@@ -575,7 +575,10 @@ namespace OracleApiWrapper
 			statement.Append("metaData mdsys.ALL_SDO_GEOM_METADATA.DIMINFO%TYPE;");
 
 			statement.Append("BEGIN ");
-			statement.Append("SELECT DIMINFO INTO metaData FROM mdsys.ALL_SDO_GEOM_METADATA WHERE TABLE_NAME='" + tableName + "';");
+			//the layer of the table's owner and geometry column; an empty column name, as Open leaves it for a table
+			//without features, is NULL to Oracle and takes the table's one layer.
+			statement.Append("SELECT DIMINFO INTO metaData FROM mdsys.ALL_SDO_GEOM_METADATA WHERE TABLE_NAME='" + tableName + "' " +
+				"AND OWNER=:owner AND COLUMN_NAME=COALESCE(:geometryColumn, COLUMN_NAME);");
 			statement.Append("v_outer := metaData.FIRST;");
 			statement.Append("point01_X := metaData(v_outer).SDO_LB;");
 			statement.Append("point02_X := metaData(v_outer).SDO_UB;");
@@ -599,6 +602,8 @@ namespace OracleApiWrapper
 				oracleTransaction = command.Connection.BeginTransaction();
 				command.Transaction = oracleTransaction;
 
+				command.Parameters.Add(new OracleParameter("owner", ownerId));
+				command.Parameters.Add(new OracleParameter("geometryColumn", geometryFieldName));
 				command.Parameters.Add(new OracleParameter("X1", OracleDbType.Double)).Direction = ParameterDirection.Output;
 				command.Parameters.Add(new OracleParameter("Y1", OracleDbType.Double)).Direction = ParameterDirection.Output;
 				command.Parameters.Add(new OracleParameter("X2", OracleDbType.Double)).Direction = ParameterDirection.Output;
@@ -608,10 +613,10 @@ namespace OracleApiWrapper
 				command.Prepare();
 				command.ExecuteNonQuery();
 
-				double x1 = (double)((OracleDecimal)command.Parameters[0].Value).Value;
-				double y1 = (double)((OracleDecimal)command.Parameters[1].Value).Value;
-				double x2 = (double)((OracleDecimal)command.Parameters[2].Value).Value;
-				double y2 = (double)((OracleDecimal)command.Parameters[3].Value).Value;
+				double x1 = (double)((OracleDecimal)command.Parameters[2].Value).Value;
+				double y1 = (double)((OracleDecimal)command.Parameters[3].Value).Value;
+				double x2 = (double)((OracleDecimal)command.Parameters[4].Value).Value;
+				double y2 = (double)((OracleDecimal)command.Parameters[5].Value).Value;
 
 				boundingBox = new RectangleShape(x1, y1, x2, y2);
 			}

@@ -17,14 +17,14 @@ namespace OracleApiWrapper.Tests
 	/// </summary>
 	public class OracleApiWrapperTests : IDisposable
 	{
+		private const string InsertMetadata = "INSERT INTO USER_SDO_GEOM_METADATA VALUES (:tableName, :columnName, MDSYS.SDO_DIM_ARRAY(MDSYS.SDO_DIM_ELEMENT('X', :minX, :maxX, 0.005), MDSYS.SDO_DIM_ELEMENT('Y', :minY, :maxY, 0.005)), :srid)";
 		private const string InsertCity = "INSERT INTO CITIES (ID, NAME, GEOM) VALUES (:id, :name, MDSYS.SDO_GEOMETRY(:gtype, 4326, NULL, MDSYS.SDO_ELEM_INFO_ARRAY(1, :etype, :interpretation), MDSYS.SDO_ORDINATE_ARRAY(:x1, :y1, :x2, :y2)))";
 		private readonly string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".db");
 
 		public OracleApiWrapperTests()
 		{
 			Execute("CREATE TABLE CITIES (ID NUMBER, NAME VARCHAR2(50), GEOM MDSYS.SDO_GEOMETRY)");
-			Execute("INSERT INTO USER_SDO_GEOM_METADATA VALUES (:tableName, :columnName, MDSYS.SDO_DIM_ARRAY(MDSYS.SDO_DIM_ELEMENT('X', :minX, :maxX, 0.005), MDSYS.SDO_DIM_ELEMENT('Y', :minY, :maxY, 0.005)), :srid)",
-				"CITIES", "GEOM", -180, 180, -90, 90, 4326);
+			Execute(InsertMetadata, "CITIES", "GEOM", -180, 180, -90, 90, 4326);
 			Execute("INSERT INTO CITIES (ID, NAME, GEOM) VALUES (:id, :name, MDSYS.SDO_GEOMETRY(2001, 4326, MDSYS.SDO_POINT_TYPE(:x, :y, NULL), NULL, NULL))", 1, "a", 1, 1);
 			Execute(InsertCity, 2, "b", 2002, 2, 1, 10, 10, 20, 20);
 			Execute(InsertCity, 3, "c", 2003, 1003, 3, 30, 30, 40, 40);
@@ -237,6 +237,20 @@ namespace OracleApiWrapper.Tests
 		[Fact]
 		public void GetBoundingBoxReadsTheLayersExtent()
 		{
+			RectangleShape box = Open().GetBoundingBox();
+
+			Assert.Equal(new[] { -180.0, 90, 180, -90 }, new[] { box.UpperLeftPoint.X, box.UpperLeftPoint.Y, box.LowerRightPoint.X, box.LowerRightPoint.Y });
+			// Open finds no geometry column in an empty table, and the table's one layer is taken.
+			Execute("DELETE FROM CITIES");
+			Assert.Equal(-180.0, Open().GetBoundingBox().UpperLeftPoint.X);
+		}
+
+		[Fact]
+		public void GetBoundingBoxOfATableWithTwoRegisteredGeometryColumnsReadsTheOpenedOne()
+		{
+			Execute("ALTER TABLE CITIES ADD LABEL SDO_GEOMETRY");
+			Execute(InsertMetadata, "CITIES", "LABEL", 0, 1, 0, 1, 4326);
+
 			RectangleShape box = Open().GetBoundingBox();
 
 			Assert.Equal(new[] { -180.0, 90, 180, -90 }, new[] { box.UpperLeftPoint.X, box.UpperLeftPoint.Y, box.LowerRightPoint.X, box.LowerRightPoint.Y });

@@ -13,6 +13,11 @@ namespace Oracle.DataAccess.Client
 {
 	public class OracleCommand : IDisposable
 	{
+		/// <summary>
+		/// The parameter that the next placeholder of the running statement takes.
+		/// </summary>
+		private int position;
+
 		public OracleCommand(string commandText, OracleConnection connection)
 		{
 			CommandText = commandText;
@@ -38,6 +43,7 @@ namespace Oracle.DataAccess.Client
 
 		public int ExecuteNonQuery()
 		{
+			position = 0;
 			string statement = ToSqlite(CommandText);
 			if (Regex.IsMatch(statement, @"^\s*(DECLARE|BEGIN)\b", RegexOptions.IgnoreCase))
 			{
@@ -64,6 +70,7 @@ namespace Oracle.DataAccess.Client
 		/// </summary>
 		public OracleDataReader ExecuteReader(CommandBehavior behavior)
 		{
+			position = 0;
 			return Query(ToSqlite(CommandText), behavior);
 		}
 
@@ -101,13 +108,12 @@ namespace Oracle.DataAccess.Client
 
 		/// <summary>
 		/// Each :name placeholder outside quotes takes the next parameter in order; a custom object goes in as the
-		/// constructor text of its UDT.
+		/// constructor text of its UDT, and an empty string as NULL, as Oracle keeps it.
 		/// </summary>
 		private SqliteCommand CreateCommand(string statement)
 		{
 			SqliteCommand command = Connection.Connection.CreateCommand();
 			command.Transaction = Connection.ActiveTransaction;
-			int position = 0;
 			command.CommandText = Regex.Replace(statement, @"'(?:[^']|'')*'|""[^""]*""|(?<![:\w]):\w+", match =>
 			{
 				if (match.Value[0] != ':')
@@ -118,20 +124,19 @@ namespace Oracle.DataAccess.Client
 				OracleParameter parameter = Parameters[position];
 				string name = "@p" + position++;
 				object value = parameter.Value is IOracleCustomType customObject ? OracleUdt.ToText(Connection, parameter.UdtTypeName, customObject) : parameter.Value;
-				command.Parameters.AddWithValue(name, value ?? DBNull.Value);
+				command.Parameters.AddWithValue(name, value == null || "".Equals(value) ? DBNull.Value : value);
 				return name;
 			});
 			return command;
 		}
 
 		/// <summary>
-		/// Runs the statements between BEGIN and END: SELECT ... INTO variables, and assignments to variables or to
-		/// output binds, which take the parameters in order and come back as OracleDecimal.
+		/// Runs the statements between BEGIN and END: SELECT ... INTO variables of exactly one row, and assignments to
+		/// variables or to output binds. Binds take the parameters in order; output binds come back as OracleDecimal.
 		/// </summary>
 		private void RunBlock(string block)
 		{
 			Dictionary<string, object> variables = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
-			int position = 0;
 			string body = Regex.Match(block, @"\bBEGIN\b(.*)\bEND\s*;?\s*$", RegexOptions.IgnoreCase | RegexOptions.Singleline).Groups[1].Value;
 			foreach (string statement in body.Split(';').Select(s => s.Trim()).Where(s => s.Length > 0))
 			{
@@ -149,6 +154,11 @@ namespace Oracle.DataAccess.Client
 						for (int i = 0; i < names.Length; i++)
 						{
 							variables[names[i].Trim()] = reader[i];
+						}
+
+						if (reader.Read())
+						{
+							throw new InvalidOperationException("ORA-01422: exact fetch returns more than requested number of rows");
 						}
 					}
 
