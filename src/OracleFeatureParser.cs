@@ -104,10 +104,9 @@ namespace OracleApiWrapper
 				command.Parameters.Add(new OracleParameter("id", id));
 				command.Prepare();
 				OracleDataReader reader = command.ExecuteReader(System.Data.CommandBehavior.CloseConnection);
-				reader.Read();
-				// Only the first row is read. A NULL geometry, or any exception raised in the
-				// block, makes the result null.
-				if (!reader.IsDBNull(0))
+				// Only the first row is read. No row, a NULL geometry, or any exception raised in
+				// the block makes the result null.
+				if (reader.Read() && !reader.IsDBNull(0))
 				{
 					result = (SdoGeometry)reader.GetValue(0);
 				}
