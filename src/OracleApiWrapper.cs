@@ -1058,7 +1058,10 @@ namespace OracleApiWrapper
 			}
 			catch (Exception ex)
 			{
-				oracleTransaction.Rollback();
+				if (oracleTransaction != null)
+				{
+					oracleTransaction.Rollback();
+				}
 
 				throw ex;
 			}
