@@ -651,7 +651,7 @@ namespace OracleApiWrapper
 			writer.Write(BitConverter.GetBytes(count));
 			foreach (var item in points)
 			{
-				writer.Write(BitConverter.GetBytes((double)item));
+				writer.Write(BitConverter.GetBytes(item));
 			}
 		}
 
@@ -1054,7 +1054,7 @@ namespace OracleApiWrapper
 			// added here, so the count returned is curvePoints - 2. Callers add the start and end
 			// points themselves. Arcs too short to give more than 2 points add nothing and return
 			// 0.
-			int curvePoints = (int)(Math.Abs(endAngle - startAngle) * 2 / Math.PI * 96);
+			int curvePoints = (int)(Math.Abs(endAngle - startAngle) * 2 / Math.PI * defaultQuaterNumber);
 			if (curvePoints > 2)
 			{
 				// Dividing by curvePoints - 1 spaces the points evenly, counting the start and end
