@@ -876,36 +876,36 @@ namespace OracleApiWrapper
 			Collection<double> result = new Collection<double>();
 			var startPointX = threeTupleOrdinates[0];
 			var startPointY = threeTupleOrdinates[1];
-			var centerPointX = threeTupleOrdinates[2];
-			var centerPointY = threeTupleOrdinates[3];
+			var middlePointX = threeTupleOrdinates[2];
+			var middlePointY = threeTupleOrdinates[3];
 			var endPointX = threeTupleOrdinates[4];
 			var endPointY = threeTupleOrdinates[5];
 
-			if (Math.Abs(startPointX - centerPointX) == 0)
+			if (Math.Abs(startPointX - middlePointX) == 0)
 			{
-				centerY = (startPointY + centerPointY) / 2;
-				if (Math.Abs(centerPointY - endPointY) == 0)
+				centerY = (startPointY + middlePointY) / 2;
+				if (Math.Abs(middlePointY - endPointY) == 0)
 				{
-					centerX = (centerPointX + endPointX) / 2;
+					centerX = (middlePointX + endPointX) / 2;
 				}
 				else
 				{
-					double tempk = -((centerPointX - endPointX) / (centerPointY - endPointY));
-					double tempb = (centerPointY + endPointY) / 2 - tempk * (centerPointX + endPointX) / 2;
+					double tempk = -((middlePointX - endPointX) / (middlePointY - endPointY));
+					double tempb = (middlePointY + endPointY) / 2 - tempk * (middlePointX + endPointX) / 2;
 					centerX = (centerY - tempb) / tempk;
 				}
 			}
-			else if (Math.Abs(startPointY - centerPointY) == 0)
+			else if (Math.Abs(startPointY - middlePointY) == 0)
 			{
-				centerX = (startPointX + centerPointX) / 2;
-				if (Math.Abs(centerPointX - endPointX) == 0)
+				centerX = (startPointX + middlePointX) / 2;
+				if (Math.Abs(middlePointX - endPointX) == 0)
 				{
-					centerY = (centerPointY + endPointY) / 2;
+					centerY = (middlePointY + endPointY) / 2;
 				}
 				else
 				{
-					double tempk = -((centerPointX - endPointX) / (centerPointY - endPointY));
-					double tempb = (centerPointY + endPointY) / 2 - tempk * (centerPointX + endPointX) / 2;
+					double tempk = -((middlePointX - endPointX) / (middlePointY - endPointY));
+					double tempb = (middlePointY + endPointY) / 2 - tempk * (middlePointX + endPointX) / 2;
 					centerY = tempk * centerX + tempb;
 				}
 			}
@@ -914,24 +914,24 @@ namespace OracleApiWrapper
 				// k1 and b1 describe the bisector of the chord from start to middle. The slope is
 				// the negative reciprocal of that chord's slope, and the line passes through the
 				// chord's midpoint.
-				var k1 = -((startPointX - centerPointX) / (startPointY - centerPointY));
-				var b1 = (startPointY + centerPointY) / 2 - k1 * (startPointX + centerPointX) / 2;
-				if (Math.Abs(centerPointX - endPointX) == 0)
+				var k1 = -((startPointX - middlePointX) / (startPointY - middlePointY));
+				var b1 = (startPointY + middlePointY) / 2 - k1 * (startPointX + middlePointX) / 2;
+				if (Math.Abs(middlePointX - endPointX) == 0)
 				{
-					centerY = (centerPointY + endPointY) / 2;
+					centerY = (middlePointY + endPointY) / 2;
 					centerX = (centerY - b1) / k1;
 				}
-				else if (Math.Abs(centerPointY - endPointY) == 0)
+				else if (Math.Abs(middlePointY - endPointY) == 0)
 				{
-					centerX = (centerPointX + endPointX) / 2;
+					centerX = (middlePointX + endPointX) / 2;
 					centerY = k1 * centerX + b1;
 				}
 				else
 				{
-					var k2 = -((centerPointX - endPointX) / (centerPointY - endPointY));
+					var k2 = -((middlePointX - endPointX) / (middlePointY - endPointY));
 					// Solving k1*x + b1 = k2*x + b2 for x. Three collinear points make k1 equal
 					// k2, and the division then gives an infinite or NaN centre.
-					centerX = ((centerPointY + endPointY) / 2 - (k2 * (centerPointX + endPointX) / 2) - b1) / (k1 - k2);
+					centerX = ((middlePointY + endPointY) / 2 - (k2 * (middlePointX + endPointX) / 2) - b1) / (k1 - k2);
 					centerY = centerX * k1 + b1;
 				}
 			}
@@ -950,13 +950,13 @@ namespace OracleApiWrapper
 			CurveDirection direction;
 			double startPointX = threeTupleOrdinates[0];
 			double startPointY = threeTupleOrdinates[1];
-			double centerPointX = threeTupleOrdinates[2];
-			double centerPointY = threeTupleOrdinates[3];
+			double middlePointX = threeTupleOrdinates[2];
+			double middlePointY = threeTupleOrdinates[3];
 			double endPointX = threeTupleOrdinates[4];
 			double endPointY = threeTupleOrdinates[5];
 			if (Math.Abs(startPointX - endPointX) == 0)
 			{
-				if (centerPointX <= startPointX)
+				if (middlePointX <= startPointX)
 				{
 					direction = startPointY >= endPointY ? CurveDirection.Anticlockwise : CurveDirection.Clockwise;
 				}
@@ -967,7 +967,7 @@ namespace OracleApiWrapper
 			}
 			else if (Math.Abs(startPointY - endPointY) == 0)
 			{
-				if (centerPointY <= startPointY)
+				if (middlePointY <= startPointY)
 				{
 					direction = startPointX >= endPointX ? CurveDirection.Clockwise : CurveDirection.Anticlockwise;
 				}
@@ -980,8 +980,8 @@ namespace OracleApiWrapper
 			{
 				double k = (startPointY - endPointY) / (startPointX - endPointX);
 				double b = startPointY - k * startPointX;
-				double yValue = centerPointX * k + b;
-				if (centerPointY <= yValue)
+				double yValue = middlePointX * k + b;
+				if (middlePointY <= yValue)
 				{
 					direction = startPointX >= endPointX ? CurveDirection.Clockwise : CurveDirection.Anticlockwise;
 				}
