@@ -50,7 +50,7 @@ namespace OracleApiWrapper
 						GenerateLineWkb(writer, geometry, dimension);
 						break;
 					case 3:
-						GeneratePolygonWkt(writer, geometry, dimension);
+						GeneratePolygonWkb(writer, geometry, dimension);
 						break;
 					case 4:
 						throw new Exception(ExceptionDescription.NotSupportShape);
@@ -61,7 +61,7 @@ namespace OracleApiWrapper
 						GenerateMultiLineWkb(writer, geometry, dimension);
 						break;
 					case 7:
-						GenerateMultiPolygonWkt(writer, geometry, dimension);
+						GenerateMultiPolygonWkb(writer, geometry, dimension);
 						break;
 					default:
 						throw new Exception(ExceptionDescription.NotValidGtype);
@@ -294,7 +294,7 @@ namespace OracleApiWrapper
 		/// Each recorded element becomes one ring. The first ring is taken as the one written
 		/// first, so the order of ElemArray decides which ring is outer.
 		/// </summary>
-		static void GeneratePolygonWkt(BinaryWriter writer, SdoGeometry geometry, int dimension)
+		static void GeneratePolygonWkb(BinaryWriter writer, SdoGeometry geometry, int dimension)
 		{
 			Collection<int> startElemIndexs = new Collection<int>();
 			int restPieces = 0;
@@ -406,7 +406,7 @@ namespace OracleApiWrapper
 			}
 		}
 
-		static void GenerateMultiPolygonWkt(BinaryWriter writer, SdoGeometry geometry, int dimension)
+		static void GenerateMultiPolygonWkb(BinaryWriter writer, SdoGeometry geometry, int dimension)
 		{
 			Collection<Collection<int>> startElemIndexs = new Collection<Collection<int>>();
 			int restPieces = 0;
