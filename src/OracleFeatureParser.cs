@@ -706,8 +706,8 @@ namespace OracleApiWrapper
 
 		static void WriteLine(BinaryWriter writer, SdoGeometry geometry, int dimension, int startIndex, int endIndex)
 		{
-			int lineCount = (endIndex - startIndex + 1) / dimension;
-			writer.Write(BitConverter.GetBytes(lineCount));
+			int pointCount = (endIndex - startIndex + 1) / dimension;
+			writer.Write(BitConverter.GetBytes(pointCount));
 			for (int i = startIndex; i <= endIndex; i = i + dimension)
 			{
 				writer.Write(BitConverter.GetBytes((double)geometry.OrdinatesArray[i - 1]));
